@@ -297,7 +297,7 @@ namespace LBPSettingUI {
          }
          
          bool                     ret  = false;
-         string                   id   = gpo.Id;
+         Guid                     id   = gpo.Id;
          Domain                   root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
          GroupPolicyObject        gpo1 = new GroupPolicyObject();
