@@ -2,6 +2,8 @@ using System.Windows.Forms;
 
 using Xunit;
 
+using static LBPSettingUI.Tests.GpoStore;
+
 namespace LBPSettingUI.Tests
 {
    /// <summary>
@@ -9,10 +11,6 @@ namespace LBPSettingUI.Tests
    /// </summary>
    public class ConfigurationDialogTests : IClassFixture<GpoStore>
    {
-      private const string Domain = GpoStore.Domain;
-      private const string Gpo = GpoStore.Gpo;
-      private const string Key = GpoStore.Key;
-
       public ConfigurationDialogTests(GpoStore store)
       {
       }

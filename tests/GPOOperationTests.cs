@@ -1,5 +1,7 @@
 using Xunit;
 
+using static LBPSettingUI.Tests.GpoStore;
+
 namespace LBPSettingUI.Tests
 {
    /// <summary>
@@ -7,10 +9,6 @@ namespace LBPSettingUI.Tests
    /// </summary>
    public class GPOOperationTests : IClassFixture<GpoStore>
    {
-      private const string Domain = GpoStore.Domain;
-      private const string Gpo = GpoStore.Gpo;
-      private const string Key = GpoStore.Key;
-
       public GPOOperationTests(GpoStore store)
       {
       }
