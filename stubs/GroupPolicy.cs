@@ -56,8 +56,6 @@ namespace Microsoft.GroupPolicy
 
    public class GPDomain
    {
-      private readonly string folder;
-
       public GPDomain(string domainName)
       {
          string store = Environment.GetEnvironmentVariable("LBP_GPO_STORE");
@@ -65,20 +63,17 @@ namespace Microsoft.GroupPolicy
          {
             throw new InvalidOperationException("LBP_GPO_STORE does not name the GPO store folder");
          }
-         folder = Path.Combine(store, domainName);
+         Folder = Path.Combine(store, domainName);
       }
 
-      internal string Folder
-      {
-         get { return folder; }
-      }
+      internal string Folder { get; private set; }
 
       /// <summary>
       /// Throws ArgumentException when the domain holds no GPO of that display name.
       /// </summary>
       public Gpo GetGpo(string displayName)
       {
-         string gpoFolder = Path.Combine(folder, displayName);
+         string gpoFolder = Path.Combine(Folder, displayName);
          if (!Directory.Exists(gpoFolder))
          {
             throw new ArgumentException("No GPO named " + displayName, "displayName");
