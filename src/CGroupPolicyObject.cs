@@ -347,9 +347,15 @@ namespace LBPSettingUI
                     }
                     // DeleteValue throws when the value does not exist, so deleting a setting that
                     // was never written reports an error rather than doing nothing.
-                    subKey.DeleteValue(value);
-                    subKey.Close();
-                    rootKey.Close();
+                    try
+                    {
+                        subKey.DeleteValue(value);
+                    }
+                    finally
+                    {
+                        subKey.Close();
+                        rootKey.Close();
+                    }
                     gpo.Save();
                 }
                 catch (Exception ex)
@@ -387,11 +393,17 @@ namespace LBPSettingUI
                     }
                     // Values are removed one at a time; if one is missing the exception stops the
                     // rest and Save is skipped, so the stored policy keeps all three.
-                    subKey.DeleteValue("LBPSettingData");
-                    subKey.DeleteValue("LBPSettingDataEx");
-                    subKey.DeleteValue("LBPSettingDataXML");
-                    subKey.Close();
-                    rootKey.Close();
+                    try
+                    {
+                        subKey.DeleteValue("LBPSettingData");
+                        subKey.DeleteValue("LBPSettingDataEx");
+                        subKey.DeleteValue("LBPSettingDataXML");
+                    }
+                    finally
+                    {
+                        subKey.Close();
+                        rootKey.Close();
+                    }
                     gpo.Save();
                 }
                 catch (Exception ex)

@@ -80,9 +80,9 @@ namespace LBPSettingUI {
             MessageBox.Show("failed to get gpo object about " + gpoName);
             return false;
          }
-         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
          Domain             root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
+         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
          bool ret = false;
          try {
             gpo.OpenDSGpo(root, t.Id, false, true);
@@ -119,9 +119,9 @@ namespace LBPSettingUI {
             return false;
          }
 
-         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
          Domain             root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
+         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
          bool ret = false;
          try{
             gpo.OpenDSGpo(root, t.Id, false, true);
@@ -263,7 +263,7 @@ namespace LBPSettingUI {
                ret = true;
             }
          } catch (Exception err) {
-            if (err.GetType().IsAssignableFrom(typeof(ArgumentException))) {
+            if (err is ArgumentException) {
                // Fallback: create a new machine setting for key and value name, fill it and save.
                PolicyRegistrySetting policy = new PolicyRegistrySetting();
                policy.Hive              = RegistryHive.LocalMachine;
@@ -277,9 +277,9 @@ namespace LBPSettingUI {
                ret = false;
             }
          } finally {
+            policyObj.Dispose();
+            root.Dispose();
          }
-         policyObj.Dispose();
-         root.Dispose();
          return ret;
       }
       private static bool SetSpecifiedStringGPOData(
@@ -312,7 +312,7 @@ namespace LBPSettingUI {
                ret = true;
             }
          } catch (Exception err) {
-            if (err.GetType().IsAssignableFrom(typeof(ArgumentException))) {
+            if (err is ArgumentException) {
                PolicyRegistrySetting  policy = new PolicyRegistrySetting();
                policy.Hive              = RegistryHive.LocalMachine;
                policy.KeyPath           = key;
@@ -325,9 +325,9 @@ namespace LBPSettingUI {
                ret = false;
             }
          } finally{
+            gpo1.Dispose();
+            root.Dispose();
          }
-         gpo1.Dispose();
-         root.Dispose();
          return ret;
       }
       
@@ -387,7 +387,7 @@ namespace LBPSettingUI {
                ret = true;
             }
          } catch (Exception err) {
-            if (err.GetType().IsAssignableFrom(typeof(ArgumentException))) {
+            if (err is ArgumentException) {
                // Fallback reuses one setting object for all three values, naming each value in its
                // SetValue call and saving after each.
                PolicyRegistrySetting policy = new PolicyRegistrySetting();
@@ -409,9 +409,9 @@ namespace LBPSettingUI {
                ret = false;
             }
          } finally {
+            policyObj.Dispose();
+            root.Dispose();
          }
-         policyObj.Dispose();
-         root.Dispose();
          return ret;
       }
       // Delete GPO Data
@@ -447,9 +447,9 @@ namespace LBPSettingUI {
             return;
          }
 
-         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
          Domain                   root    = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
+         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
          try{
             gpo1.OpenDSGpo(root, gpo.Id, false, true);
             gpo1.DeleteValue(RegistryHive.LocalMachine, key, value);
@@ -475,9 +475,9 @@ namespace LBPSettingUI {
             return;
          }
 
-         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
          Domain                   root    = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
+         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
          try{
             gpo1.OpenDSGpo(root, gpo.Id, false, true);
             gpo1.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingData");
