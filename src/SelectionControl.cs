@@ -86,6 +86,7 @@ namespace LBPSettingUI
       {
          ConfigurationDialog ConfigDialog = new ConfigurationDialog();
          ConfigDialog.ShowDialog();
+         ConfigDialog.Dispose();
       }
 
       protected override void Dispose(bool disposing)

@@ -51,6 +51,7 @@ namespace LBPSettingUI.Tests
 
          timer.Stop();
          Assert.NotNull(opened);
+         Assert.True(opened.IsDisposed);
       }
 
       [Fact]
