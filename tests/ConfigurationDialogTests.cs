@@ -48,9 +48,7 @@ namespace LBPSettingUI.Tests
          string[] data;
          string[] dataEx;
          string dataXML;
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingData", out data);
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingDataEx", out dataEx);
-         GPOOperation.GetStringGPOData(Domain, Gpo, Key, "LBPSettingDataXML", out dataXML);
+         ReadLBPValues(out data, out dataEx, out dataXML);
          Assert.Equal(new[] { "printer1", "printer2" }, data);
          Assert.Equal(new[] { "ex1", "ex2", "ex3" }, dataEx);
          Assert.Equal("<map/>", dataXML);

@@ -39,17 +39,13 @@ namespace LBPSettingUI.Tests
          string[] data;
          string[] dataEx;
          string dataXML;
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingData", out data);
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingDataEx", out dataEx);
-         GPOOperation.GetStringGPOData(Domain, Gpo, Key, "LBPSettingDataXML", out dataXML);
+         ReadLBPValues(out data, out dataEx, out dataXML);
          Assert.Equal(new[] { "p3" }, data);
          Assert.Equal(new[] { "e2", "e3" }, dataEx);
          Assert.Equal("<xml2/>", dataXML);
 
          GPOOperation.DeleteAllLBPGPOData(Domain, Gpo, Key);
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingData", out data);
-         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingDataEx", out dataEx);
-         GPOOperation.GetStringGPOData(Domain, Gpo, Key, "LBPSettingDataXML", out dataXML);
+         ReadLBPValues(out data, out dataEx, out dataXML);
          Assert.Null(data);
          Assert.Null(dataEx);
          Assert.Null(dataXML);

@@ -27,6 +27,16 @@ namespace LBPSettingUI.Tests
          Environment.SetEnvironmentVariable("LBP_GPO_STORE", folder);
       }
 
+      /// <summary>
+      /// Reads the three LBP values of the store's GPO as the dialog's Load does.
+      /// </summary>
+      public static void ReadLBPValues(out string[] data, out string[] dataEx, out string dataXML)
+      {
+         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingData", out data);
+         GPOOperation.GetGPOData(Domain, Gpo, Key, "LBPSettingDataEx", out dataEx);
+         GPOOperation.GetStringGPOData(Domain, Gpo, Key, "LBPSettingDataXML", out dataXML);
+      }
+
       public void Dispose()
       {
          Directory.Delete(folder, true);
