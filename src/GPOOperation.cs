@@ -50,10 +50,8 @@ namespace LBPSettingUI {
          try{
             if (String.IsNullOrEmpty(gpoName) || 
                 String.IsNullOrEmpty(domainName)) {
-               string tempData;
                ComputerGroupPolicyObject.GetPolicyStringSetting(key, value, 
-                                                                gpoName,  out tempData);
-               data = tempData;
+                                                                gpoName,  out data);
             } else {
                GetSpecifiedStringGPOData(domainName, gpoName, key, value, out data);
             }
@@ -73,30 +71,30 @@ namespace LBPSettingUI {
          out string[] data) {
          // Assigned before the early return so the out parameter is set on every path.
          data = null;
-         Microsoft.GroupPolicy.Gpo  t = 
+         Gpo gpo = 
             new GPDomain(domainName).GetGpo(gpoName);
          // A missing GPO is reported to the user in a message box, then the method gives false.
-         if (t == null) {
+         if (gpo == null) {
             MessageBox.Show("failed to get gpo object about " + gpoName);
             return false;
          }
          Domain             root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
-         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
+         GroupPolicyObject  policyObj = new GroupPolicyObject();
          bool ret = false;
          try {
-            gpo.OpenDSGpo(root, t.Id, false, true);
-            PolicyRegistrySetting ps = 
-               gpo.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
+            policyObj.OpenDSGpo(root, gpo.Id, false, true);
+            PolicyRegistrySetting policyRegistry = 
+               policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
             // A null setting is treated as not found and leaves ret false.
-            if (ps != null) {
-               data = ((RegistrySetting)ps).GetMultiStringValue();
+            if (policyRegistry != null) {
+               data = policyRegistry.GetMultiStringValue();
                ret = true;
             }
          } catch (Exception ) { 
          } finally {
             // Both handles are released whether or not the read succeeded.
-            gpo.Dispose();
+            policyObj.Dispose();
             root.Dispose();
          }
          return ret;
@@ -112,28 +110,28 @@ namespace LBPSettingUI {
          string  value,
          out string data) {
          data = null;
-         Microsoft.GroupPolicy.Gpo t = 
+         Gpo gpo = 
             new GPDomain(domainName).GetGpo(gpoName);
-         if (t == null) {
+         if (gpo == null) {
             MessageBox.Show("failed to get gpo object about " + gpoName);
             return false;
          }
 
          Domain             root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
-         GroupPolicyObject  gpo  = new Microsoft.GroupPolicy.GroupPolicyObject();
+         GroupPolicyObject  policyObj = new GroupPolicyObject();
          bool ret = false;
          try{
-            gpo.OpenDSGpo(root, t.Id, false, true);
-            PolicyRegistrySetting ps = 
-               gpo.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
-            if (ps != null) {
-               data = ((RegistrySetting)ps).GetStringValue();
+            policyObj.OpenDSGpo(root, gpo.Id, false, true);
+            PolicyRegistrySetting policyRegistry = 
+               policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
+            if (policyRegistry != null) {
+               data = policyRegistry.GetStringValue();
                ret = true;
             }
          } catch (Exception ) {
          }finally{
-            gpo.Dispose();
+            policyObj.Dispose();
             root.Dispose();
          }
          return ret;
@@ -146,8 +144,8 @@ namespace LBPSettingUI {
          string domainName,
          string gpoName) {
          try{
-            GPDomain	NewDomain = new GPDomain(domainName);
-            if(NewDomain.GetGpo(gpoName) != null){
+            GPDomain	gpDomain = new GPDomain(domainName);
+            if(gpDomain.GetGpo(gpoName) != null){
                return true;
             }
             else {
@@ -257,7 +255,7 @@ namespace LBPSettingUI {
             PolicyRegistrySetting policyRegistry = 
                policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
             if (policyRegistry != null) {
-                ((RegistrySetting)policyRegistry).SetValue(value, data);
+                policyRegistry.SetValue(value, data);
                policyObj.SetRegistrySetting(policyRegistry);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -269,7 +267,7 @@ namespace LBPSettingUI {
                policy.Hive              = RegistryHive.LocalMachine;
                policy.KeyPath           = key;
                policy.ValueName         = value;
-               ((RegistrySetting)policy).SetValue (value, data);
+               policy.SetValue(value, data);
                policyObj.SetRegistrySetting(policy);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -297,18 +295,17 @@ namespace LBPSettingUI {
          }
          
          bool                     ret  = false;
-         Guid                     id   = gpo.Id;
          Domain                   root = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
-         GroupPolicyObject        gpo1 = new GroupPolicyObject();
+         GroupPolicyObject        policyObj = new GroupPolicyObject();
          try{
-            gpo1.OpenDSGpo(root, id, false, true);
-            PolicyRegistrySetting  set = 
-               gpo1.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
-            if (set != null) {
-               ((RegistrySetting)set).SetValue(value, data);
-               gpo1.SetRegistrySetting(set);
-               gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+            policyObj.OpenDSGpo(root, gpo.Id, false, true);
+            PolicyRegistrySetting  policyRegistry = 
+               policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, value);
+            if (policyRegistry != null) {
+               policyRegistry.SetValue(value, data);
+               policyObj.SetRegistrySetting(policyRegistry);
+               policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
             }
          } catch (Exception err) {
@@ -317,15 +314,15 @@ namespace LBPSettingUI {
                policy.Hive              = RegistryHive.LocalMachine;
                policy.KeyPath           = key;
                policy.ValueName         = value;
-               ((RegistrySetting)policy).SetValue (value, data);
-               gpo1.SetRegistrySetting(policy);
-               gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+               policy.SetValue(value, data);
+               policyObj.SetRegistrySetting(policy);
+               policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
             } else {
                ret = false;
             }
          } finally{
-            gpo1.Dispose();
+            policyObj.Dispose();
             root.Dispose();
          }
          return ret;
@@ -360,8 +357,7 @@ namespace LBPSettingUI {
                policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, "LBPSettingData");
             // A value that does not exist is skipped here, not created.
             if (policyRegistry != null) {
-               ((RegistrySetting)policyRegistry).SetValue
-                  ("LBPSettingData", data, RegistryValueKind.MultiString);
+               policyRegistry.SetValue("LBPSettingData", data, RegistryValueKind.MultiString);
                policyObj.SetRegistrySetting(policyRegistry);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -370,8 +366,7 @@ namespace LBPSettingUI {
             policyRegistry = 
                policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, "LBPSettingDataEx");
             if (policyRegistry != null) {
-               ((RegistrySetting)policyRegistry).SetValue
-                  ("LBPSettingDataEx", dataEx, RegistryValueKind.MultiString);
+               policyRegistry.SetValue("LBPSettingDataEx", dataEx, RegistryValueKind.MultiString);
                policyObj.SetRegistrySetting(policyRegistry);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -380,8 +375,7 @@ namespace LBPSettingUI {
             policyRegistry = 
                policyObj.GetRegistrySetting(RegistryHive.LocalMachine, key, "LBPSettingDataXML");
             if (policyRegistry != null) {
-               ((RegistrySetting)policyRegistry).SetValue
-                  ("LBPSettingDataXML", dataXML, RegistryValueKind.String);
+               policyRegistry.SetValue("LBPSettingDataXML", dataXML, RegistryValueKind.String);
                policyObj.SetRegistrySetting(policyRegistry);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -393,15 +387,15 @@ namespace LBPSettingUI {
                PolicyRegistrySetting policy = new PolicyRegistrySetting();
                policy.Hive              = RegistryHive.LocalMachine;
                policy.KeyPath           = key;
-                ((RegistrySetting)policy).SetValue("LBPSettingData", data);
+                policy.SetValue("LBPSettingData", data);
                policyObj.SetRegistrySetting(policy);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
 
-               ((RegistrySetting)policy).SetValue("LBPSettingDataEx", dataEx);
+               policy.SetValue("LBPSettingDataEx", dataEx);
                policyObj.SetRegistrySetting(policy);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
 
-               ((RegistrySetting)policy).SetValue("LBPSettingDataXML", dataXML);
+               policy.SetValue("LBPSettingDataXML", dataXML);
                policyObj.SetRegistrySetting(policy);
                policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
                ret = true;
@@ -449,15 +443,15 @@ namespace LBPSettingUI {
 
          Domain                   root    = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
-         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
+         GroupPolicyObject        policyObj = new GroupPolicyObject();
          try{
-            gpo1.OpenDSGpo(root, gpo.Id, false, true);
-            gpo1.DeleteValue(RegistryHive.LocalMachine, key, value);
-            gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+            policyObj.OpenDSGpo(root, gpo.Id, false, true);
+            policyObj.DeleteValue(RegistryHive.LocalMachine, key, value);
+            policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
          } catch (Exception) {
          }finally{
          }
-         gpo1.Dispose();
+         policyObj.Dispose();
          root.Dispose();
       }
       /// <summary>
@@ -477,21 +471,21 @@ namespace LBPSettingUI {
 
          Domain                   root    = Domain.GetDomain(
             new DirectoryContext(DirectoryContextType.Domain, domainName));
-         GroupPolicyObject        gpo1    = new Microsoft.GroupPolicy.GroupPolicyObject();
+         GroupPolicyObject        policyObj = new GroupPolicyObject();
          try{
-            gpo1.OpenDSGpo(root, gpo.Id, false, true);
-            gpo1.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingData");
-            gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+            policyObj.OpenDSGpo(root, gpo.Id, false, true);
+            policyObj.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingData");
+            policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
 
-            gpo1.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingDataEx");
-            gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+            policyObj.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingDataEx");
+            policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
 
-            gpo1.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingDataXML");
-            gpo1.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
+            policyObj.DeleteValue(RegistryHive.LocalMachine, key, "LBPSettingDataXML");
+            policyObj.Save(true, true, CGroupPolicyObject.REGISTRY_EXTENSION_GUID, CGroupPolicyObject.CLSID_GPESnapIn);
          } catch (Exception) {
          }finally{
          }
-         gpo1.Dispose();
+         policyObj.Dispose();
          root.Dispose();
       }
       /// <summary>
