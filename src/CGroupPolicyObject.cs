@@ -70,7 +70,7 @@ namespace LBPSettingUI
             // A nonzero return means the section's registry key could not be obtained; the out
             // handle is not used then.
             if (Instance.GetRegistryKey(section, out rootKey) != 0)
-                throw new Exception(string.Format("Unable to get registry key"));
+                throw new Exception("Unable to get registry key");
             // The handle is owned by the SafeRegistryHandle (ownsHandle true), so closing the
             // returned key releases the handle obtained from the GPO.
             return RegistryKey.FromHandle(new Microsoft.Win32.SafeHandles.SafeRegistryHandle(rootKey, true));
