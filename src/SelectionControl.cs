@@ -15,10 +15,10 @@ namespace LBPSettingUI
       private SelectionFormView selectionFormView = null;
 
       private IContainer components;
-      private ListView UserListView;
+      private ListView PolicyListView;
 
       //
-      // Initialize the user control insert into the quickstart form view.
+      // Initialize the user control inserted into the selection form view.
       //
       public SelectionControl()
       {
@@ -30,22 +30,22 @@ namespace LBPSettingUI
 
          // This column setup runs after InitializeComponent, so it overrides the designer values;
          // grid lines end up off.
-         UserListView.View = View.Details;
+         PolicyListView.View = View.Details;
 
          ColumnHeader policyHeader = new ColumnHeader();
 
          policyHeader.Text = "Policy";
          policyHeader.Width = 150;
 
-         UserListView.Columns.Add( policyHeader );
+         PolicyListView.Columns.Add( policyHeader );
 
          ColumnHeader descriptionHeader = new ColumnHeader();
 
          descriptionHeader.Text = "Description";
          descriptionHeader.Width = 300;
 
-         UserListView.Columns.Add( descriptionHeader );
-         UserListView.GridLines = false;
+         PolicyListView.Columns.Add( descriptionHeader );
+         PolicyListView.GridLines = false;
       }
 
       /// <summary>
@@ -65,28 +65,28 @@ namespace LBPSettingUI
       /// Each row needs at least two strings, policy name then description; a shorter row throws.
       /// Existing items are replaced, not merged.
       /// </summary>
-      public void RefreshData(string[][] users)
+      public void RefreshData(string[][] policies)
       {
-         UserListView.Items.Clear();
-         foreach (string[] p in users)
+         PolicyListView.Items.Clear();
+         foreach (string[] p in policies)
          {
             ListViewItem lvi = new ListViewItem();
             lvi.ImageIndex = 0;
             lvi.Text = p[0];
             lvi.SubItems.Add(p[1]);
 
-            UserListView.Items.Add(lvi);
+            PolicyListView.Items.Add(lvi);
          }
       }
 
       /// <summary>
       /// Opens the dialog modally on any double-click, whichever row was hit.
       /// </summary>
-      private void UserListView_MouseDoubleClick(object sender, MouseEventArgs e)
+      private void PolicyListView_MouseDoubleClick(object sender, MouseEventArgs e)
       {
-         ConfigurationDialog ConfigDialog = new ConfigurationDialog();
-         ConfigDialog.ShowDialog();
-         ConfigDialog.Dispose();
+         ConfigurationDialog configDialog = new ConfigurationDialog();
+         configDialog.ShowDialog();
+         configDialog.Dispose();
       }
 
       protected override void Dispose(bool disposing)
@@ -101,28 +101,28 @@ namespace LBPSettingUI
       private void InitializeComponent()
       {
          this.components = new Container();
-         this.UserListView = new ListView();
+         this.PolicyListView = new ListView();
          this.SuspendLayout();
          //
-         // UserListView
+         // PolicyListView
          //
-         this.UserListView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom
+         this.PolicyListView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom
                                   | AnchorStyles.Left | AnchorStyles.Right;
-         this.UserListView.FullRowSelect = true;
-         this.UserListView.GridLines = true;
-         this.UserListView.Location = new System.Drawing.Point(0, 0);
-         this.UserListView.Name = "UserListView";
-         this.UserListView.Size = new System.Drawing.Size(121, 115);
-         this.UserListView.TabIndex = 0;
-         this.UserListView.View = View.Details;
-         this.UserListView.MouseDoubleClick += new MouseEventHandler(this.UserListView_MouseDoubleClick);
-         this.UserListView.GridLines = false;
+         this.PolicyListView.FullRowSelect = true;
+         this.PolicyListView.GridLines = true;
+         this.PolicyListView.Location = new System.Drawing.Point(0, 0);
+         this.PolicyListView.Name = "PolicyListView";
+         this.PolicyListView.Size = new System.Drawing.Size(121, 115);
+         this.PolicyListView.TabIndex = 0;
+         this.PolicyListView.View = View.Details;
+         this.PolicyListView.MouseDoubleClick += new MouseEventHandler(this.PolicyListView_MouseDoubleClick);
+         this.PolicyListView.GridLines = false;
          //
          // SelectionControl
          //
          this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
          this.AutoScaleMode = AutoScaleMode.Font;
-         this.Controls.Add(this.UserListView);
+         this.Controls.Add(this.PolicyListView);
          this.Name = "SelectionControl";
          this.ResumeLayout(false);
       }

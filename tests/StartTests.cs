@@ -17,7 +17,7 @@ namespace LBPSettingUI.Tests
       private static ListView ShowPolicyList()
       {
          FormView view = ConsoleHost.Program.ShowRootNode(new LBPSettingSnapIn());
-         return (ListView)view.Control.Controls["UserListView"];
+         return (ListView)view.Control.Controls["PolicyListView"];
       }
 
       [Fact]
